@@ -1,0 +1,83 @@
+using System;
+using System.ServiceModel;
+using WelvaLix.WSTransfer;
+using WelvaLix.WSTransfer.Adapters;
+using System.Transactions;
+using System.Collections;
+using System.Xml.Serialization;
+using System.ServiceModel.Channels;
+
+namespace ClientApplication
+{
+	internal class Program
+	{
+		private static void Main(string[] args)
+		{
+			try
+			{
+				for (int i=0;i<1000;i++)
+				{																	
+				
+				using (ChannelFactory<IWSTransfer> cf=new ChannelFactory<IWSTransfer>("PublicStorage"))
+				{
+					cf.Open();
+					IWSTransfer channel=cf.CreateChannel();					
+					
+					// RequiresNew gives each round its own transaction, so one round's rollback
+					// never touches another; the create, get, put and get below all fail together
+					// if it expires after 35 seconds.
+					using (TransactionScope ts=new TransactionScope(TransactionScopeOption.RequiresNew,TimeSpan.FromSeconds(35)))
+					{						
+	
+						ArrayList resource=new ArrayList(2);
+						resource.Add("Jane");
+						resource.Add(DateTime.Now);
+						
+						CreateRequest cr=new CreateRequest(resource);		
+						CreateResponse resp=channel.Create(cr);
+						
+						Util.ShowMe(resp.EndpointAddress10);
+						Console.WriteLine("\nDone, Press any key to test again");
+						
+						// Later calls go to the address returned by Create, not the configured
+						// "PublicStorage" address.
+						cf.Endpoint.Address=resp.EndpointAddress;
+
+						// The descriptor header in the returned address identifies the new
+						// resource for the Get and Put calls.
+						AddressHeader header=resp.EndpointAddress.Headers.FindHeader("ResourceDescriptor","http://www.servicebus.example/schemas/sb/2005/06/servicebus");
+						ResourceDescriptor descriptor=header.GetValue<ResourceDescriptor>();													
+						GetRequest gr2=new GetRequest(descriptor);
+						GetResponse gsr2=channel.Get(gr2);
+
+						Util.ShowMe(gsr2);
+
+						Console.WriteLine("\n Press any key to 'Put Resource'");
+						object obj=Guid.NewGuid();
+						Util.ShowMe(obj);
+						
+						PutRequest pr2=new PutRequest(obj,descriptor);
+						channel.Put(pr2);
+						gsr2=channel.Get(new GetRequest(descriptor));
+						Util.ShowMe(gsr2);
+					
+							// Without Complete the transaction rolls back when the scope is
+							// disposed.
+							ts.Complete();					
+					}
+					Console.WriteLine("\nDone, Press any key to test again");				
+					// Waits for Enter, so each of the 1000 rounds pauses until input arrives.
+					Console.ReadLine();
+		
+					}	
+				}
+			}
+			catch(Exception e)
+			{
+				Console.WriteLine(e);
+			}		
+			
+			Console.ReadLine();
+		}
+	}
+}
