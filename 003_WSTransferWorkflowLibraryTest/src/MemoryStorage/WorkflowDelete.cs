@@ -145,19 +145,20 @@ namespace WSTransferWorkflowLibraryTest.MemoryStorage
 		}
 
 		/// <summary>
-		/// Looks up ResourceDescriptor.Id under the table lock and copies the stored value into
-		/// Resource. An unknown id throws, and the fault handlers take over.
+		/// Looks up ResourceDescriptor.Id under the table lock, copies the stored value into
+		/// Resource and removes the entry. An unknown id throws, and the fault handlers take over.
 		/// </summary>
 		private void MemoryStorageDelete_ExecuteCode(object sender, EventArgs e)
 		{
             Console.WriteLine("MemoryStorageDelete_ExecuteCode, wf={0}, rd={1}", WorkflowInstanceID, ResourceDescriptor.Id);
-			// Holding the lock across Contains and the indexer keeps the check and the read
-			// consistent against other workflows.
+			// Holding the lock across Contains, the indexer and Remove keeps the check, the read
+			// and the removal consistent against other workflows.
 			lock (_storage)
 			{
 				if (_storage.Contains(ResourceDescriptor.Id))
 				{
 					Resource = _storage[ResourceDescriptor.Id];
+					_storage.Remove(ResourceDescriptor.Id);
 					return;
 				}
 			}
