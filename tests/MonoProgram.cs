@@ -43,7 +43,7 @@ namespace Tests
         public void WaitFor(string text, int times = 1)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            while ((Output.Length - Output.Replace(text, "").Length) / text.Length < times)
+            for (string now = Output; (now.Length - now.Replace(text, "").Length) / text.Length < times; now = Output)
             {
                 if (watch.Elapsed > TimeSpan.FromSeconds(60)) throw new TimeoutException("No '" + text + "' in:\n" + Output);
                 Thread.Sleep(100);
