@@ -171,8 +171,8 @@ namespace WSTransferWorkflowLibraryTest.MemoryStorage {
                     using (System.Transactions.TransactionScope ts = new System.Transactions.TransactionScope(tx)) 
                     {
 						{		//under "Automatic" transaction 
-							System.Messaging.MessageQueue q = new System.Messaging.MessageQueue(".\\private$\\wcfwf");
-							System.Messaging.Message message = new System.Messaging.Message(DateTime.Now, new System.Messaging.BinaryMessageFormatter());
+							using (System.Messaging.MessageQueue q = new System.Messaging.MessageQueue(".\\private$\\wcfwf"))
+							using (System.Messaging.Message message = new System.Messaging.Message(DateTime.Now, new System.Messaging.BinaryMessageFormatter()))
 							// The message is delivered only if the distributed transaction
 							// commits.
 							q.Send(message, "MemoryStorageCreate_ExecuteCode", System.Messaging.MessageQueueTransactionType.Automatic);

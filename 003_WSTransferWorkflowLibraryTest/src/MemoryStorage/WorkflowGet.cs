@@ -189,9 +189,8 @@ namespace WSTransferWorkflowLibraryTest.MemoryStorage
                 {
                     // This is a local private queue. It must exist and be transactional, or the
                     // send inside the transaction fails.
-                    MessageQueue queue = new MessageQueue(".\\private$\\wcfwf");
-                    System.Messaging.Message message = new Message(System.DateTime.Now, new BinaryMessageFormatter());
-
+                    using (MessageQueue queue = new MessageQueue(".\\private$\\wcfwf"))
+                    using (System.Messaging.Message message = new Message(System.DateTime.Now, new BinaryMessageFormatter()))
                     // With Automatic, the note is committed or rolled back together with the
                     // caller's transaction.
                     queue.Send(message, "MemoryStorageGet_ExecuteCode", MessageQueueTransactionType.Automatic);
@@ -201,8 +200,9 @@ namespace WSTransferWorkflowLibraryTest.MemoryStorage
                         if (_storage.Contains(ResourceDescriptor.Id))
                         {
                             Resource = _storage[ResourceDescriptor.Id];
-                            return;
                         }
+                        else
+                            throw new Exception(String.Format("The Resource [rid={0}] doesn't exist in the storage", ResourceDescriptor.Id));
                     }
                     // Votes to commit the scope. tx.Complete then tells the caller's transaction
                     // that this dependent clone has finished.

@@ -265,8 +265,8 @@ namespace WSTransferWorkflowLibraryTest.MemoryStorage {
                     using(System.Transactions.TransactionScope ts = new System.Transactions.TransactionScope(tx))
                     {
 						{		//under "Automatic" transaction 
-							System.Messaging.MessageQueue q = new System.Messaging.MessageQueue(".\\private$\\wcfwf");
-							System.Messaging.Message message = new System.Messaging.Message(DateTime.Now, new System.Messaging.BinaryMessageFormatter());
+							using (System.Messaging.MessageQueue q = new System.Messaging.MessageQueue(".\\private$\\wcfwf"))
+							using (System.Messaging.Message message = new System.Messaging.Message(DateTime.Now, new System.Messaging.BinaryMessageFormatter()))
 							// With Automatic, the message is delivered only if the ambient
 							// transaction commits. The queue must be transactional.
 							q.Send(message, "MemoryStorageGet_ExecuteCode", System.Messaging.MessageQueueTransactionType.Automatic);
@@ -277,7 +277,9 @@ namespace WSTransferWorkflowLibraryTest.MemoryStorage {
 								if(_storage.Contains(ResourceDescriptor.Id)) 
 								{
 									_storage[ResourceDescriptor.Id] = Resource;
-									return;
+								}
+								else {
+									throw new Exception(String.Format("The Resource [rid={0}] doesn't exist in the storage", ResourceDescriptor.Id));
 								}
 							}
 							ts.Complete();
