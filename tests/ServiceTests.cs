@@ -1,6 +1,9 @@
 using System;
+using System.Reflection;
 using System.ServiceModel;
 using System.Text.RegularExpressions;
+using System.Workflow.Runtime;
+using System.Workflow.Runtime.Hosting;
 using WelvaLix.WSTransfer;
 using WelvaLix.WSTransfer.Adapters;
 using Xunit;
@@ -73,6 +76,22 @@ namespace Tests
             channel.Delete(new DeleteRequest(descriptor));
 
             Assert.Contains(descriptor.Id, Assert.ThrowsAny<FaultException>(() => channel.Get(new GetRequest(descriptor))).Message);
+        }
+
+        [Fact]
+        public void AnAnsweredRequestLeavesNoHandlerBehind()
+        {
+            WorkflowRuntime runtime = new WorkflowRuntime();
+            runtime.AddService(new ManualWorkflowSchedulerService());
+            WSTransferLocalService service = new WSTransferLocalService(runtime);
+            Guid instanceId = Guid.NewGuid();
+            Type waiterType = typeof(WFAdapter).GetNestedType("AsyncResponseFromLocalService", BindingFlags.NonPublic);
+            object waiter = Activator.CreateInstance(waiterType, service, instanceId);
+
+            service.RaiseResponseEvent(instanceId, new ResourceDescriptor(), "answer");
+            waiterType.GetMethod("WaitForResponse").Invoke(waiter, new object[] { 1 });
+
+            Assert.Null(typeof(WorkflowRuntime).GetField("WorkflowTerminated", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(runtime));
         }
 
         [Fact]

@@ -230,12 +230,14 @@ namespace WelvaLix.WSTransfer.Adapters
             {
                 // Seconds become milliseconds; the default 60 gives 60000.
                 bool res = _waitForResponse.WaitOne(secondsTimeOut * 1000, false);
+                // Whatever ended the wait, neither handler is needed any more.
+                _localservice.Response -= new EventHandler<ResponseEventArgs>(localservice_FireResponse);
+                _localservice.WorkflowRuntime.WorkflowTerminated -= new EventHandler<WorkflowTerminatedEventArgs>(OnWorkflowTerminated);
 
                 // Termination is checked before the timeout, so a workflow that failed is reported
                 // with its own exception.
                 if (_e != null)
                     throw (_e.Exception);
-                // On timeout both handlers stay subscribed to the shared service and runtime.
                 if (!res)
                     throw new FaultException("The workflow timeout expired");
 
