@@ -42,6 +42,7 @@ namespace ClientApplication
 						// Later calls go to the address returned by Create, not the configured
 						// "PublicStorage" address.
 						cf.Endpoint.Address=resp.EndpointAddress;
+						channel=cf.CreateChannel();
 
 						// The descriptor header in the returned address identifies the new
 						// resource for the Get and Put calls.
