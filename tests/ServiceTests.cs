@@ -3,7 +3,6 @@ using System.Reflection;
 using System.ServiceModel;
 using System.Text.RegularExpressions;
 using System.Workflow.Runtime;
-using System.Workflow.Runtime.Hosting;
 using WelvaLix.WSTransfer;
 using WelvaLix.WSTransfer.Adapters;
 using Xunit;
@@ -82,7 +81,6 @@ namespace Tests
         public void AnAnsweredRequestLeavesNoHandlerBehind()
         {
             WorkflowRuntime runtime = new WorkflowRuntime();
-            runtime.AddService(new ManualWorkflowSchedulerService());
             WSTransferLocalService service = new WSTransferLocalService(runtime);
             Guid instanceId = Guid.NewGuid();
             Type waiterType = typeof(WFAdapter).GetNestedType("AsyncResponseFromLocalService", BindingFlags.NonPublic);
