@@ -33,8 +33,7 @@ namespace ClientApplication
 						resource.Add("Jane");
 						resource.Add(DateTime.Now);
 						
-						CreateRequest cr=new CreateRequest(resource);		
-						CreateResponse resp=channel.Create(cr);
+						CreateResponse resp=channel.Create(new CreateRequest(resource));
 						
 						Util.ShowMe(resp.EndpointAddress10);
 						Console.WriteLine("\nDone, Press any key to test again");
@@ -48,19 +47,17 @@ namespace ClientApplication
 						// resource for the Get and Put calls.
 						AddressHeader header=resp.EndpointAddress.Headers.FindHeader("ResourceDescriptor","http://www.servicebus.example/schemas/sb/2005/06/servicebus");
 						ResourceDescriptor descriptor=header.GetValue<ResourceDescriptor>();													
-						GetRequest gr2=new GetRequest(descriptor);
-						GetResponse gsr2=channel.Get(gr2);
+						GetResponse getResponse=channel.Get(new GetRequest(descriptor));
 
-						Util.ShowMe(gsr2);
+						Util.ShowMe(getResponse);
 
 						Console.WriteLine("\n Press any key to 'Put Resource'");
 						object obj=Guid.NewGuid();
 						Util.ShowMe(obj);
 						
-						PutRequest pr2=new PutRequest(obj,descriptor);
-						channel.Put(pr2);
-						gsr2=channel.Get(new GetRequest(descriptor));
-						Util.ShowMe(gsr2);
+						channel.Put(new PutRequest(obj,descriptor));
+						getResponse=channel.Get(new GetRequest(descriptor));
+						Util.ShowMe(getResponse);
 					
 							// Without Complete the transaction rolls back when the scope is
 							// disposed.

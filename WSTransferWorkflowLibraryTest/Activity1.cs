@@ -48,7 +48,7 @@ namespace WSTransferWorkflowLibraryTest
             // 
             this.codeActivity1.Name = "codeActivity1";
             this.codeActivity1.ExecuteCode += new System.EventHandler(this.codeActivity1_ExecuteCode);
-            this.codeActivity1.SetBinding(System.Workflow.Activities.CodeActivity.ExecuteCodeEvent, ((System.Workflow.ComponentModel.ActivityBind)(activitybind1)));
+            this.codeActivity1.SetBinding(System.Workflow.Activities.CodeActivity.ExecuteCodeEvent, activitybind1);
             // 
             // Activity1
             // 

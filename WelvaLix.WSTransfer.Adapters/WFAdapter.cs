@@ -25,7 +25,7 @@ namespace WelvaLix.WSTransfer.Adapters
         /// <param name="config"></param>
         public WFAdapter(HybridDictionary config)
         {
-            Properties =config as HybridDictionary;
+            Properties = config;
             //Getting the resource topic
             resourceTopic = this.Properties[Defaults.Keys.Topic] as string;
             // A missing, non-numeric or unreadable value falls back to the default timeout.
@@ -88,8 +88,7 @@ namespace WelvaLix.WSTransfer.Adapters
             // is set below.
             respService.WaitForResponse(workflowTimeoutInSec);
 
-            ResourceDescriptor rd2 = respService.Response.ResourceDescriptor;
-            return ResourceEndpointAddress(null, rd2);
+            return ResourceEndpointAddress(null, respService.Response.ResourceDescriptor);
         }
         /// <summary>
         /// Retrieve a resource from the Repository based on the EndpointAddress.
@@ -108,16 +107,13 @@ namespace WelvaLix.WSTransfer.Adapters
 
             wstransferLocalService.RaiseRequestEvent(wi.InstanceId, rd);
             respService.WaitForResponse(workflowTimeoutInSec);
-            Object result= respService.Response.Resource;
 
             XmlDocument xd = new XmlDocument();
             xd.XmlResolver = null;
             // The workflow must reply with an XML string; its root element is returned. External
             // resolution is off so no outside entities are fetched.
-            xd.LoadXml(result as string);
-            result = xd.DocumentElement;
-
-            return result;
+            xd.LoadXml(respService.Response.Resource as string);
+            return xd.DocumentElement;
         }
         /// <summary>
         /// Replace a resource in the Repository with the given EndpointAddress and Resource.
@@ -138,9 +134,8 @@ namespace WelvaLix.WSTransfer.Adapters
 
             wstransferLocalService.RaiseRequestEvent(wi.InstanceId, rd, xmlresource);
             respService.WaitForResponse(workflowTimeoutInSec);
-            object respResource = respService.Response.Resource;
             // Returned as the workflow gave it, without converting back to XML.
-            return respResource;
+            return respService.Response.Resource;
         }
         /// <summary>
         /// Delete a resource from the Repository based on the EndpointAddress.
