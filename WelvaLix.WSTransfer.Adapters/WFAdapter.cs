@@ -196,15 +196,15 @@ namespace WelvaLix.WSTransfer.Adapters
         internal class AsyncResponseFromLocalService
         {
             AutoResetEvent _waitForResponse = new AutoResetEvent(false);
-            WorkflowTerminatedEventArgs _e = null;
+            WorkflowTerminatedEventArgs _workflowTerminatedEventArgs = null;
             WSTransferLocalService _localservice =null;
             ResponseEventArgs _response = null;
 
-            Guid _istanceId;
+            Guid _instanceId;
 
             public AsyncResponseFromLocalService(WSTransferLocalService localservice, Guid instanceid)
             {
-                this._istanceId = instanceid;
+                this._instanceId = instanceid;
                 _localservice = localservice;
                 _localservice.Response += new EventHandler<ResponseEventArgs>(localservice_FireResponse);
                 _localservice.WorkflowRuntime.WorkflowTerminated += new EventHandler<WorkflowTerminatedEventArgs>(OnWorkflowTerminated);
@@ -214,9 +214,9 @@ namespace WelvaLix.WSTransfer.Adapters
             {
                 // Termination events come for all instances, so only the matching one releases the
                 // wait.
-                if (_istanceId == e.WorkflowInstance.InstanceId)
+                if (_instanceId == e.WorkflowInstance.InstanceId)
                 {
-                    this._e = e;
+                    this._workflowTerminatedEventArgs = e;
                     this._waitForResponse.Set();
                     _localservice.WorkflowRuntime.WorkflowTerminated -= new EventHandler<WorkflowTerminatedEventArgs>(OnWorkflowTerminated);
                 }
@@ -231,8 +231,8 @@ namespace WelvaLix.WSTransfer.Adapters
 
                 // Termination is checked before the timeout, so a workflow that failed is reported
                 // with its own exception.
-                if (_e != null)
-                    throw (_e.Exception);
+                if (_workflowTerminatedEventArgs != null)
+                    throw (_workflowTerminatedEventArgs.Exception);
                 if (!res)
                     throw new FaultException("The workflow timeout expired");
 
@@ -243,14 +243,14 @@ namespace WelvaLix.WSTransfer.Adapters
             }
             public WorkflowTerminatedEventArgs WorkflowTerminatedEventArgs
             {
-                get { return _e; }
+                get { return _workflowTerminatedEventArgs; }
             }
 
         #endregion
 
             public void localservice_FireResponse(object sender, ResponseEventArgs e)
             {
-                if (_istanceId == e.InstanceId)
+                if (_instanceId == e.InstanceId)
                 {
                     this._response = e;
                     this._waitForResponse.Set();
